@@ -1657,7 +1657,7 @@ namespace StatDisplayServer
             HttpPost http = new HttpPost(set.webServiceAddress, xdQuery.OuterXml);
             http.Post();
 
-            if (http.PostSuccessful == HttpPost.SuccessfulPost.BOOLE_TRUE) //If it was successful, it should be in xml format for processing
+            if (http.PostSuccessful == HttpPost.SuccessfulPost.Success) //If it was successful, it should be in xml format for processing
             {
                 XmlDocument xdResponse = new XmlDocument();
                 xdResponse.XmlResolver = null;
@@ -1849,27 +1849,27 @@ namespace StatDisplayServer
             if (!String.IsNullOrEmpty(e.message)) { monitorMsg(e.message); }
             switch (e.light)
             {
-                case TransmitterEventArgs.Light.GREEN:
+                case TransmitterEventArgs.Light.green:
                     {
                         GoGreenLight(e.index);
                         break;
                     }
-                case TransmitterEventArgs.Light.YELLOW:
+                case TransmitterEventArgs.Light.yellow:
                     {
                         GoYellowLight(e.index);
                         break;
                     }
-                case TransmitterEventArgs.Light.RED:
+                case TransmitterEventArgs.Light.red:
                     {
                         GoRedLight(e.index);
                         break;
                     }
-                case TransmitterEventArgs.Light.SEND:
+                case TransmitterEventArgs.Light.send:
                     {
                         GoSendLight(e.index);
                         break;
                     }
-                case TransmitterEventArgs.Light.OFF:
+                case TransmitterEventArgs.Light.none:
                     {
                         GoNoLight(e.index);
                         break;
@@ -1882,31 +1882,31 @@ namespace StatDisplayServer
             if (!String.IsNullOrEmpty(e.message)) { monitorMsg(e.message); }
             switch (e.light)
             {
-                case TransmitterEventArgs.Light.GREEN:
+                case TransmitterEventArgs.Light.green:
                     {
                         GoGreenLight(0);
                         GoGreenLight(1);
                         break;
                     }
-                case TransmitterEventArgs.Light.YELLOW:
+                case TransmitterEventArgs.Light.yellow:
                     {
                         GoYellowLight(0);
                         GoYellowLight(1);
                         break;
                     }
-                case TransmitterEventArgs.Light.RED:
+                case TransmitterEventArgs.Light.red:
                     {
                         GoRedLight(0);
                         GoRedLight(1);
                         break;
                     }
-                case TransmitterEventArgs.Light.SEND:
+                case TransmitterEventArgs.Light.send:
                     {
                         GoSendLight(0);
                         GoSendLight(1);
                         break;
                     }
-                case TransmitterEventArgs.Light.OFF:
+                case TransmitterEventArgs.Light.none:
                     {
                         GoNoLight(0);
                         GoNoLight(1);
