@@ -124,6 +124,9 @@ namespace QuavaVik
                     StreamReader objStreamReader = new StreamReader( objResponse.GetResponseStream( ) );
                     // Store the response text.
                     PostResponse = objStreamReader.ReadToEnd( );
+                    // Closing the response hands its connection back; an open one holds one of the
+                    // two connections allowed per host, and the third post would time out.
+                    objResponse.Close( );
                     // Success is set only after the whole reply has been read, so a read that
                     // throws part way ends as Failed.
                     PostSuccessful = SuccessfulPost.Success;
