@@ -706,6 +706,7 @@ namespace StatDisplayServer
             this.teamsToolStripMenuItem.Name = "teamsToolStripMenuItem";
             this.teamsToolStripMenuItem.Size = new System.Drawing.Size(257, 22);
             this.teamsToolStripMenuItem.Text = "Event\'s Home/Away Team Settings";
+            this.teamsToolStripMenuItem.Click += new System.EventHandler(this.btnTeams_Click);
             // 
             // ftpToolStripMenuItem
             // 
@@ -713,6 +714,7 @@ namespace StatDisplayServer
             this.ftpToolStripMenuItem.Name = "ftpToolStripMenuItem";
             this.ftpToolStripMenuItem.Size = new System.Drawing.Size(257, 22);
             this.ftpToolStripMenuItem.Text = "Event\'s FTP Destinations";
+            this.ftpToolStripMenuItem.Click += new System.EventHandler(this.btnFtpDestinations_Click);
             // 
             // aboutToolStripMenuItem
             // 
@@ -1072,6 +1074,7 @@ namespace StatDisplayServer
             {
                 // New entries are prepended, so the newest line is always at the top.
                 monitorTxt.Text = DateTime.Now.ToLongTimeString() + "  -  " + msg + "\r\n" + monitorTxt.Text;
+                WriteLogLine(DateTime.Now.ToLongTimeString() + "  -  " + msg);
                 this.Refresh();
             }
         }
@@ -1090,8 +1093,22 @@ namespace StatDisplayServer
             else
             {
                 monitorTxt.Text = "ERROR: " + DateTime.Now.ToLongTimeString() + "  -  " + msg + "\r\n" + monitorTxt.Text;
+                WriteLogLine("ERROR: " + DateTime.Now.ToLongTimeString() + "  -  " + msg);
                 this.Refresh();
             }
+        }
+
+        /// <summary>
+        /// While logging is on, the activity log's lines are also appended to the log file.
+        /// </summary>
+        private void WriteLogLine(String line)
+        {
+            if (!set.logging) { return; }
+            try
+            {
+                File.AppendAllText(set.logfile, line + "\r\n");
+            }
+            catch (Exception) { }
         }
 
         //****************************************************************************************************
@@ -1226,6 +1243,7 @@ namespace StatDisplayServer
 
         private void stopBtn_Click(System.Object sender, System.EventArgs e)
         {
+            stopPressed = true;
             stopListening(false);
         }
 
@@ -1771,7 +1789,6 @@ namespace StatDisplayServer
             gPoster = new GPoster(set.webServiceAddress,
                                                     helper.EventUser,
                                                     helper.EventPass,
-                                                    helper.EventKey,
                                                     helper.EventId,
                                                     localSaveXml,
                                                     tempfile);
