@@ -1,0 +1,106 @@
+using System.IO;
+using System.Security.AccessControl;
+using System.Windows.Forms;
+using QuavaVik;
+using StatDisplayServer;
+using Xunit;
+
+namespace StatDisplay.Tests
+{
+    public class StartTests : ProgramTest
+    {
+        [Fact]
+        public void SettingsFileIsCreatedBesideTheExeSavedAndReloaded()
+        {
+            string beside = Path.Combine(Application.StartupPath, "DrariNexSettings.xml");
+            File.Delete(beside);
+            AppSettings["settingsPath"] = "";
+            try
+            {
+                Ui.Run(() =>
+                {
+                    DrariNexSettings set = new DrariNexSettings();
+                    Assert.True(File.Exists(beside));
+                    Assert.Equal(beside, ((string)AppSettings["settingsPath"]).Replace('\\', '/'));
+                    set.listeningPort = 4321;
+                    set.saveLocation = "a.xml;b.xml";
+                    set.Save();
+                    DrariNexSettings again = new DrariNexSettings();
+                    Assert.Equal(4321, again.listeningPort);
+                    Assert.Equal("a.xml;b.xml", again.saveLocation);
+                });
+            }
+            finally
+            {
+                File.Delete(beside);
+            }
+        }
+
+        [Fact]
+        public void MainWindowBuildsWithItsImagesAndIcons()
+        {
+            mainForm main = NewMain();
+            Ui.Run(() =>
+            {
+                Assert.NotNull(main.Icon);
+                Assert.NotNull(Get<NotifyIcon>(main, "notifyIcon1").Icon);
+                Assert.NotNull(Get<PictureBox>(main, "listenerLogo").Image);
+                main.GoGreenLight(0);
+                main.GoYellowLight(1);
+                Assert.NotNull(main.picLight[0].Image);
+                Assert.NotNull(main.picLight[1].Image);
+                main.GoRedLight(0);
+                main.GoSendLight(1);
+                main.GoConnectLight(0);
+                main.GoNoLight(1);
+                Assert.NotNull(main.picLight[0].Image);
+                Assert.NotNull(main.picLight[1].Image);
+            });
+        }
+
+        [Fact]
+        public void StartUpFallsBackToTheWorkingServiceShowsTheAnnouncementAndImportsSettings()
+        {
+            string log = Path.Combine(Dir, "statblog.txt");
+            string path = WriteSettings("http://127.0.0.1:" + FreePort() + "/", CloudUrl,
+                "<checkUpdates>True</checkUpdates><logging>True</logging><logfile>" + log + "</logfile>");
+            mainForm main = NewMain();
+            Ui.Run(() => main.Show());
+
+            Assert.True(Ui.WaitFor(() => Ui.DialogText().Contains("Would you like to load a new event?") && File.Exists(log)));
+            Assert.Equal(CloudUrl, main.helper.set.webServiceAddress);
+            Assert.Contains("Welcome to the DrariNex Cloud stand-in", Ui.DialogText());
+            Assert.DoesNotContain("new version", Ui.DialogText());
+            Assert.Contains("<autoRefresh>True</autoRefresh>", File.ReadAllText(path));
+        }
+
+        [Fact]
+        public void UpdateCheckSaysCurrentOrOffersAndDownloadsTheNewerVersion()
+        {
+            mainForm main = NewMain();
+            Assert.False(Ui.Run(() => main.helper.CheckUpdates("checkMyAppVersion", "2.0.0", "ListenerUpdate.exe", "listener")));
+
+            Click(main, "downloadUpdateToolStripMenuItem_Click");
+            Assert.Contains("A new version", Ui.DialogText());
+            Assert.DoesNotContain("most current version", Ui.DialogText());
+            Assert.False(File.Exists(Path.Combine(Dir, "GCasterUpdate.exe")));
+
+            Ui.Answer = "Yes";
+            Click(main, "downloadUpdateToolStripMenuItem_Click");
+            string update = Path.Combine(Dir, "GCasterUpdate.exe");
+            Assert.Equal(File.ReadAllText(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "update-package.txt")), File.ReadAllText(update));
+        }
+
+        [Fact]
+        public void FolderPermissionAndTempPathFollowTheFolder()
+        {
+            Assert.True(DrariNexHelpers.DirectoryHasPermission(Dir, FileSystemRights.Write));
+            Assert.False(DrariNexHelpers.DirectoryHasPermission(Path.Combine(Dir, "missing"), FileSystemRights.Write));
+
+            DrariNexHelpers helper = Ui.Run(() => new DrariNexHelpers());
+            Assert.Equal(Dir + Path.DirectorySeparatorChar, helper.GetTempPath());
+            helper.set.temporaryFolderLocation = Path.Combine(Dir, "missing");
+            Assert.Equal(Path.GetTempPath(), helper.GetTempPath());
+        }
+    }
+}
