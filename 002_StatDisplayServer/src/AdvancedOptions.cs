@@ -37,7 +37,6 @@ namespace StatDisplayServer
 
         public void RefreshSettings()
         {
-            set.Load();
             txtListeningAddress.Text = set.listeningAddress;
             numListeningPort.Value = Math.Max(numListeningPort.Minimum, Math.Min(numListeningPort.Maximum, set.listeningPort));
             chkSaveXml.Checked = set.saveXml;

@@ -96,15 +96,11 @@ namespace QuavaVik
         public string GetTempPath()
         {
             string path = set.temporaryFolderLocation;
-            if (String.IsNullOrEmpty(path) || !Directory.Exists(path))
+            if (!Directory.Exists(path))
             {
                 return Path.GetTempPath();
             }
-            if (!path.EndsWith(Path.DirectorySeparatorChar.ToString()) && !path.EndsWith("\\"))
-            {
-                path += Path.DirectorySeparatorChar;
-            }
-            return path;
+            return path.EndsWith(Path.DirectorySeparatorChar.ToString()) ? path : path + Path.DirectorySeparatorChar;
         }
 
         /// <summary>
