@@ -50,6 +50,10 @@ namespace StatDisplay.Tests
             Click(web, "btnLoad_Click");
             Assert.Contains("pick one to load", Ui.DialogText());
             Assert.Null(main.helper.EventId);
+
+            main.helper.set.webServiceAddress = "http://127.0.0.1:" + FreePort() + "/";
+            Click(web, "btnGetEvents_Click");
+            Assert.Contains("Could not reach the DrariNex Cloud", Ui.DialogText());
         }
 
         [Fact]

@@ -18,7 +18,8 @@ namespace StatDisplay.Tests
         public void ListeningPostsTheFeedSavesTheReturnedXmlAndWritesTheLogFile()
         {
             string a = Path.Combine(Dir, "a.xml"), b = Path.Combine(Dir, "b.xml"), log = Path.Combine(Dir, "log.txt");
-            WriteSettings(CloudUrl, CloudUrl, "<savexml>True</savexml><savelocation>" + a + ";" + b + "</savelocation><logging>True</logging><logfile>" + log + "</logfile>");
+            string missing = Path.Combine(Dir, "no-such-folder", "c.xml");
+            WriteSettings(CloudUrl, CloudUrl, "<savexml>True</savexml><savelocation>" + a + ";" + b + ";" + missing + "</savelocation><logging>True</logging><logfile>" + log + "</logfile>");
             mainForm main = NewMain();
             LoadEvent(main, "coach", "whistle", "", "1001");
             Click(main, "startBtn_Click");
@@ -31,6 +32,7 @@ namespace StatDisplay.Tests
             Assert.Equal(170, Ui.Run(() => ((Bitmap)main.picLight[1].Image).GetPixel(1, 1).G));
             Assert.Contains("Event sent successfully", File.ReadAllText(log));
             Assert.Contains("Starting listening...", File.ReadAllText(log));
+            Assert.Contains("File Copy to " + missing + " - Error copying file", Log(main));
         }
 
         [Fact]

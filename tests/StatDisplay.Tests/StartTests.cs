@@ -37,6 +37,26 @@ namespace StatDisplay.Tests
         }
 
         [Fact]
+        public void SettingsImportMergesByNameIgnoresBadTextAndABrokenFileFallsBackToDefaults()
+        {
+            string path = (string)AppSettings["settingsPath"];
+            DrariNexSettings set = Ui.Run(() => new DrariNexSettings());
+            set.ImportSettings("<BCSResponse><Settings><autoRefresh>True</autoRefresh><newKey>added</newKey></Settings></BCSResponse>");
+            set.ImportSettings("not xml");
+            string file = File.ReadAllText(path);
+            Assert.Contains("<autoRefresh>True</autoRefresh>", file);
+            Assert.Contains("<newKey>added</newKey>", file);
+            set.Load();
+            Assert.True(set.autoRefresh);
+
+            // Without a listening port the file is rebuilt from the defaults.
+            File.WriteAllText(path, "<Settings><webServiceAddress>http://127.0.0.1:9/</webServiceAddress></Settings>");
+            set.Load();
+            Assert.Equal("https://www.sportsfeed.example/service/", set.webServiceAddress);
+            Assert.Equal(7677, set.listeningPort);
+        }
+
+        [Fact]
         public void MainWindowBuildsWithItsImagesAndIcons()
         {
             mainForm main = NewMain();
