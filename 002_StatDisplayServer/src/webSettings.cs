@@ -46,9 +46,10 @@ namespace StatDisplayServer
             this.helper = helper;
             set = helper.set;
             InitializeComponent();
-            txtUser.Text = set.bcsuser;
-            txtPass.Text = set.bcspass;
-            txtKey.Text = set.bcskey;
+            // The saved login is also the one a refresh uses until another is fetched here.
+            txtUser.Text = user = set.bcsuser;
+            txtPass.Text = pass = set.bcspass;
+            txtKey.Text = key = set.bcskey;
         }
 
         /// <summary>

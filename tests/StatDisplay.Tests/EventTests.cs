@@ -96,6 +96,9 @@ namespace StatDisplay.Tests
             mainForm main = NewMain();
             LoadEvent(main, "coach", "whistle", "", "1001");
             main.helper.CallService("wrapUpEvent", "User", "post1001", "Password", "pw1001", "EventID", "1001");
+            // A load dialog opened and cancelled since leaves the refresh on the saved login.
+            Click(main, "btnWeb_Click");
+            Click(Get<webSettings>(main, "webSettings"), "btnCancel_Click");
 
             Click(main, "btnReload_Click");
             Assert.True(main.helper.EventReadOnly);
