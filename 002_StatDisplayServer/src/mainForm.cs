@@ -1073,8 +1073,9 @@ namespace StatDisplayServer
             else
             {
                 // New entries are prepended, so the newest line is always at the top.
-                monitorTxt.Text = DateTime.Now.ToLongTimeString() + "  -  " + msg + "\r\n" + monitorTxt.Text;
-                WriteLogLine(DateTime.Now.ToLongTimeString() + "  -  " + msg);
+                String line = DateTime.Now.ToLongTimeString() + "  -  " + msg;
+                monitorTxt.Text = line + "\r\n" + monitorTxt.Text;
+                WriteLogLine(line);
                 this.Refresh();
             }
         }
@@ -1092,8 +1093,9 @@ namespace StatDisplayServer
             }
             else
             {
-                monitorTxt.Text = "ERROR: " + DateTime.Now.ToLongTimeString() + "  -  " + msg + "\r\n" + monitorTxt.Text;
-                WriteLogLine("ERROR: " + DateTime.Now.ToLongTimeString() + "  -  " + msg);
+                String line = "ERROR: " + DateTime.Now.ToLongTimeString() + "  -  " + msg;
+                monitorTxt.Text = line + "\r\n" + monitorTxt.Text;
+                WriteLogLine(line);
                 this.Refresh();
             }
         }
