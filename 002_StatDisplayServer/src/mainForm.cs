@@ -1603,7 +1603,7 @@ namespace StatDisplayServer
             if (!String.IsNullOrEmpty(helper.EventKey))
             {
                 String loginString = GetLoginHashString();
-                System.Diagnostics.Process.Start("https://www.sportsfeed.example/admin/event-tools/archive-event.php?eventid=" + helper.EventId + loginString);
+                DrariNexHelpers.OpenAddress("https://www.sportsfeed.example/admin/event-tools/archive-event.php?eventid=" + helper.EventId + loginString);
             }
             else
             {
@@ -1639,7 +1639,7 @@ namespace StatDisplayServer
 
         private void getStatsFeed()
         {
-            System.Diagnostics.Process.Start("https://stats.sportsfeed.example/statmonitr/?id=" + helper.EventId + "&media=1");
+            DrariNexHelpers.OpenAddress("https://stats.sportsfeed.example/statmonitr/?id=" + helper.EventId + "&media=1");
         }
 
         /// <summary>
@@ -1732,7 +1732,7 @@ namespace StatDisplayServer
             }catch{
                 url = "https://www.sportsfeed.example/admin/";
             }
-            System.Diagnostics.Process.Start(url);
+            DrariNexHelpers.OpenAddress(url);
         }
 
         /// <summary>
@@ -1745,7 +1745,7 @@ namespace StatDisplayServer
 
         private void broadcastrUserGuideToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start("https://support.sportsfeed.example");
+            DrariNexHelpers.OpenAddress("https://support.sportsfeed.example");
         }
 
         private void downloadUpdateToolStripMenuItem_Click(object sender, EventArgs e)
@@ -2055,7 +2055,7 @@ namespace StatDisplayServer
         private void btnFtpDestinations_Click(object sender, EventArgs e)
         {
             String loginString = GetLoginHashString();
-            System.Diagnostics.Process.Start("https://www.sportsfeed.example/admin/event-tools/ftp-destinations.php?eventid=" + helper.EventId + loginString);
+            DrariNexHelpers.OpenAddress("https://www.sportsfeed.example/admin/event-tools/ftp-destinations.php?eventid=" + helper.EventId + loginString);
         }
 
         /// <summary>
@@ -2089,7 +2089,7 @@ namespace StatDisplayServer
         private void btnTeams_Click(object sender, EventArgs e)
         {
             String loginString = GetLoginHashString();
-            System.Diagnostics.Process.Start("https://www.sportsfeed.example/admin/event-tools/teams.php?eventid=" + helper.EventId + loginString);
+            DrariNexHelpers.OpenAddress("https://www.sportsfeed.example/admin/event-tools/teams.php?eventid=" + helper.EventId + loginString);
         }
 
         private void btnView_Click(object sender, EventArgs e)

@@ -261,6 +261,22 @@ namespace QuavaVik
             }
         }
 
+        /// <summary>
+        /// Mono no longer hands an address to the desktop, so where Process.Start(url) throws,
+        /// xdg-open is asked to open it.
+        /// </summary>
+        public static void OpenAddress(string url)
+        {
+            try
+            {
+                Process.Start(url);
+            }
+            catch (System.ComponentModel.Win32Exception)
+            {
+                Process.Start("xdg-open", url);
+            }
+        }
+
         public static void DetectAdmin()
         {
             WindowsPrincipal principal = new WindowsPrincipal(WindowsIdentity.GetCurrent());

@@ -168,11 +168,14 @@ namespace StatDisplay.Tests
             Assert.NotEqual("", hash);
             Assert.Equal("&txtUserId=post1002&txtPassHash=" + hash, Call(main, "GetLoginHashString"));
 
-            AssertOpens(() => Click(main, "btnTeams_Click"));
-            AssertOpens(() => Ui.Run(() => Get<ToolStripMenuItem>(main, "ftpToolStripMenuItem").PerformClick()));
-            AssertOpens(() => Click(main, "btnFinish_Click"));
+            string tools = "https://www.sportsfeed.example/admin/event-tools/";
+            AssertOpens(tools + "teams.php?eventid=1002&txtUserId=post1002&txtPassHash=" + hash, () => Click(main, "btnTeams_Click"));
+            AssertOpens(tools + "ftp-destinations.php?eventid=1002&txtUserId=post1002&txtPassHash=" + hash,
+                () => Ui.Run(() => Get<ToolStripMenuItem>(main, "ftpToolStripMenuItem").PerformClick()));
+            AssertOpens(tools + "archive-event.php?eventid=1002&txtUserId=post1002&txtPassHash=" + hash, () => Click(main, "btnFinish_Click"));
             Assert.Null(Get<finishSettings>(main, "finishsettings"));
-            AssertOpens(() => Click(main, "goToStatToolStripMenuItem_Click"));
+            AssertOpens("https://stats.sportsfeed.example/statmonitr/?id=1002&media=1", () => Click(main, "btnView_Click"));
+            AssertOpens("https://www.sportsfeed.example/admin/login.php?&txtKeyHash=" + hash, () => Click(main, "goToStatToolStripMenuItem_Click"));
 
             main.helper.set.bcskey = "NO-SUCH-KEY";
             Assert.Equal("", main.GetLoginHash());

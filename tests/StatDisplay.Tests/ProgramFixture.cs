@@ -197,15 +197,13 @@ namespace StatDisplay.Tests
             });
         }
 
-        /// <summary>
-        /// The program hands an address to the desktop. This machine's Mono can't open one and
-        /// throws; where it can, the recording xdg-open receives it.
-        /// </summary>
-        protected static void AssertOpens(Action open)
+        /// <summary>The address the program hands to the desktop reaches the recording xdg-open.</summary>
+        protected static void AssertOpens(string address, Action open)
         {
             File.Delete(Opened);
-            Exception e = Record.Exception(open);
-            Assert.True(e != null ? e.GetBaseException() is System.ComponentModel.Win32Exception : Ui.WaitFor(() => File.Exists(Opened)));
+            open();
+            Assert.True(Ui.WaitFor(() => File.Exists(Opened) && File.ReadAllText(Opened).EndsWith("\n")));
+            Assert.Equal(address, File.ReadAllText(Opened).Trim());
         }
 
         /// <summary>Calls a member of the program's form as its button or menu does.</summary>
