@@ -246,12 +246,16 @@ namespace StatDisplayServer
 
         }
 
+        private bool closing;
         /// <summary>
         /// Also called directly by the Exit menu with null arguments, which this handler does not
         /// use.
+        /// Mono raises FormClosing again from Application.Exit, so it runs once per exit.
         /// </summary>
         private void mainForm_FormClosing(object sender, FormClosingEventArgs e)
         {
+            if (closing) { return; }
+            closing = true;
             SaveSettings();
             Application.Exit();
         }

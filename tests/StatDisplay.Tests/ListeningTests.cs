@@ -75,12 +75,16 @@ namespace StatDisplay.Tests
         }
 
         [Fact]
-        public void ExitSavesTheSettings()
+        public void ExitSavesTheSettingsOnceAndCloses()
         {
             mainForm main = NewMain();
+            int closings = 0;
+            Ui.Run(() => { main.Show(); main.FormClosing += (s, e) => closings++; });
             main.helper.set.listeningPort = 4555;
             Click(main, "exitToolStripMenuItem_Click");
             Assert.Contains("<listeningport>4555</listeningport>", File.ReadAllText((string)AppSettings["settingsPath"]));
+            Assert.Equal(1, closings);
+            Assert.True(Ui.Run(() => main.IsDisposed));
         }
     }
 }
