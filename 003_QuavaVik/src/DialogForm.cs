@@ -85,7 +85,7 @@ namespace QuavaVik
         {
             DialogDefaultButton.Left = (DialogButtonPanel.ClientSize.Width - DialogDefaultButton.Width) / 2;
             // On a form shown with ShowDialog, clicking a button with a DialogResult closes the
-            // form.
+            // form; MapButtons closes it for the caller's buttons and a modeless form too.
             DialogDefaultButton.DialogResult = DialogResult.OK;
             MapButtons();
         }
@@ -98,7 +98,8 @@ namespace QuavaVik
      
         private void MapButtons()
         {
-            foreach (Control c in Controls)
+            // The buttons, the caller's and the default one, sit in the button panel.
+            foreach (Control c in DialogButtonPanel.Controls)
             {
                 if (c is Button)
                 {

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Text;
 using System.Xml;
 using System.Security.AccessControl;
+using System.Security.Cryptography;
 using System.Security.Principal;
 
 namespace QuavaVik
@@ -357,11 +359,10 @@ namespace QuavaVik
             }
             catch
             {
-                // The folder picked in the dialog is returned as the settings path itself, without
-                // DrariNexSettings.xml being appended.
+                // The settings file goes into the folder picked in the dialog.
                 string path = promptForPath();
                 if (string.Empty != path)
-                    return path;
+                    return path + "\\" + file;
             }
 
             return "";
@@ -502,7 +503,7 @@ namespace QuavaVik
                 webServiceAddress = LoadSetting("webServiceAddress", doc);
                 netCheckAddress = LoadSetting("netCheckAddress", doc);
                 bcsuser = LoadSetting("bcsuser", doc);
-                bcspass = LoadSetting("bcspass", doc);
+                bcspass = Unprotect(LoadSetting("bcspass", doc));
                 bcskey = LoadSetting("bcskey", doc);
                 _checkUpdates = LoadSetting("checkUpdates", doc);
                 _autoRefresh = LoadSetting("autoRefresh", doc);
@@ -518,10 +519,11 @@ namespace QuavaVik
                 _saveLocation = LoadSetting("savelocation", doc);
 
 
-                // A missing or non-numeric listeningport makes int.Parse throw. That throw
-                // discards everything read so far, because the general catch then calls
-                // RestoreDefaults.
-                listeningPort = int.Parse(LoadSetting("listeningport", doc));
+                // A missing or non-numeric listeningport is read as 0, which CheckDefaults fills
+                // from the application settings, as it does every other missing key.
+                int port;
+                int.TryParse(LoadSetting("listeningport", doc), out port);
+                listeningPort = port;
                 listeningAddress = LoadSetting("listeningaddress", doc);
 
 
@@ -540,7 +542,7 @@ namespace QuavaVik
                     ftpFile[i] = LoadSetting("ftpFile" + (i + 1), doc);
                     ftpPath[i] = LoadSetting("ftpPath" + (i + 1), doc);
                     username[i] = LoadSetting("username" + (i + 1), doc);
-                    password[i] = LoadSetting("password" + (i + 1), doc);
+                    password[i] = Unprotect(LoadSetting("password" + (i + 1), doc));
                 }
 
                 // Keys missing from the file are filled from the application settings before the
@@ -648,7 +650,7 @@ namespace QuavaVik
                 settings.AppendChild(el19);
 
                 XmlElement el20 = doc.CreateElement("bcspass");
-                el20.InnerText = bcspass;
+                el20.InnerText = Protect(bcspass);
                 settings.AppendChild(el20);
 
                 XmlElement el21 = doc.CreateElement("bcskey");
@@ -750,7 +752,7 @@ namespace QuavaVik
                     settings.AppendChild(uname_el[j]);
 
                     pwd_el[j] = doc.CreateElement("password" + k);
-                    pwd_el[j].InnerText = password[j].ToString();
+                    pwd_el[j].InnerText = Protect(password[j].ToString());
                     settings.AppendChild(pwd_el[j]);
 
                     passive_el[j] = doc.CreateElement("ftpPassive" + k);
@@ -811,7 +813,7 @@ namespace QuavaVik
             set.filePath = filePath;
             set.temporaryFolderLocation = temporaryFolderLocation;
             set.bcsuser = bcsuser;
-            set.bcspass = bcspass;
+            set.bcspass = Protect(bcspass);
             set.bcskey = bcskey;
             set.logfile = logfile;
             set.netcopyFilename = netcopyFilename;
@@ -835,14 +837,13 @@ namespace QuavaVik
             set.ftpAddress7 = ftpAddress[6];
 
 
-            // Convert.ToBoolean maps a null entry to false, but it throws on an empty string.
-            // ClearActives nulls these entries rather than emptying them.
-            set.active2 = Convert.ToBoolean(_active[1]);
-            set.active3 = Convert.ToBoolean(_active[2]);
-            set.active4 = Convert.ToBoolean(_active[3]);
-            set.active5 = Convert.ToBoolean(_active[4]);
-            set.active6 = Convert.ToBoolean(_active[5]);
-            set.active7 = Convert.ToBoolean(_active[6]);
+            // getActive reads a null or empty entry (an empty element in the file) as false.
+            set.active2 = getActive(1);
+            set.active3 = getActive(2);
+            set.active4 = getActive(3);
+            set.active5 = getActive(4);
+            set.active6 = getActive(5);
+            set.active7 = getActive(6);
 
             set.ftpTitle2 = ftpTitle[1];
             set.ftpTitle3 = ftpTitle[2];
@@ -872,12 +873,12 @@ namespace QuavaVik
             set.username6 = username[5];
             set.username7 = username[6];
 
-            set.password2 = password[1];
-            set.password3 = password[2];
-            set.password4 = password[3];
-            set.password5 = password[4];
-            set.password6 = password[5];
-            set.password7 = password[6];
+            set.password2 = Protect(password[1]);
+            set.password3 = Protect(password[2]);
+            set.password4 = Protect(password[3]);
+            set.password5 = Protect(password[4]);
+            set.password6 = Protect(password[5]);
+            set.password7 = Protect(password[6]);
 
             set.listeningPort = listeningPort;
             set.listeningAddress = listeningAddress;
@@ -891,6 +892,32 @@ namespace QuavaVik
         public string getDefaultUrl()
         {
             return set.webServiceAddress;
+        }
+
+        /// <summary>
+        /// Passwords are stored encrypted for the current user (DPAPI), as base64.
+        /// </summary>
+        static string Protect(string text)
+        {
+            if (string.IsNullOrEmpty(text)) { return text; }
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(text), null, DataProtectionScope.CurrentUser));
+        }
+
+        /// <summary>
+        /// Text that does not decrypt is a password stored in clear by an earlier save, and is
+        /// read as it is; the next save encrypts it.
+        /// </summary>
+        static string Unprotect(string text)
+        {
+            if (string.IsNullOrEmpty(text)) { return text; }
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(text), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception)
+            {
+                return text;
+            }
         }
 
 
@@ -925,7 +952,7 @@ namespace QuavaVik
             webServiceAddress = set.webServiceAddress;
             netCheckAddress = set.netCheckAddress;
             bcsuser = set.bcsuser;
-            bcspass = set.bcspass;
+            bcspass = Unprotect(set.bcspass);
             bcskey = set.bcskey;
             _saveXml = set.saveXml.ToString();
             _saveLocation = set.saveLocation;
@@ -952,7 +979,7 @@ namespace QuavaVik
             _ftpPassive[1] = set.ftpPassive2.ToString();
             ftpPath[1] = set.ftpPath2;
             username[1] = set.username2;
-            password[1] = set.password2;
+            password[1] = Unprotect(set.password2);
 
 
             _active[2] = set.active3.ToString();
@@ -962,7 +989,7 @@ namespace QuavaVik
             _ftpPassive[2] = set.ftpPassive3.ToString();
             ftpPath[2] = set.ftpPath3;
             username[2] = set.username3;
-            password[2] = set.password3;
+            password[2] = Unprotect(set.password3);
 
 
             _active[3] = set.active4.ToString();
@@ -972,7 +999,7 @@ namespace QuavaVik
             _ftpPassive[3] = set.ftpPassive4.ToString();
             ftpPath[3] = set.ftpPath4;
             username[3] = set.username4;
-            password[3] = set.password4;
+            password[3] = Unprotect(set.password4);
 
 
             _active[4] = set.active5.ToString();
@@ -982,7 +1009,7 @@ namespace QuavaVik
             _ftpPassive[4] = set.ftpPassive5.ToString();
             ftpPath[4] = set.ftpPath5;
             username[4] = set.username5;
-            password[4] = set.password5;
+            password[4] = Unprotect(set.password5);
 
 
             _active[5] = set.active6.ToString();
@@ -992,7 +1019,7 @@ namespace QuavaVik
             _ftpPassive[5] = set.ftpPassive6.ToString();
             ftpPath[5] = set.ftpPath6;
             username[5] = set.username6;
-            password[5] = set.password6;
+            password[5] = Unprotect(set.password6);
 
 
             _active[6] = set.active7.ToString();
@@ -1002,7 +1029,7 @@ namespace QuavaVik
             _ftpPassive[6] = set.ftpPassive7.ToString();
             ftpPath[6] = set.ftpPath7;
             username[6] = set.username7;
-            password[6] = set.password7;
+            password[6] = Unprotect(set.password7);
 
 
             listeningPort = set.listeningPort;
@@ -1038,7 +1065,7 @@ namespace QuavaVik
             webServiceAddress = webServiceAddress == null ? set.webServiceAddress : webServiceAddress;
             netCheckAddress = netCheckAddress == null ? set.netCheckAddress : netCheckAddress;
             bcsuser = bcsuser == null ? set.bcsuser : bcsuser;
-            bcspass = bcspass == null ? set.bcspass : bcspass;
+            bcspass = bcspass == null ? Unprotect(set.bcspass) : bcspass;
             bcskey = bcskey == null ? set.bcskey : bcskey;
             _saveXml = _saveXml == null ? set.saveXml.ToString() : _saveXml;
             // When _saveLocation is non-null, this assigns saveLocation. That property reads the
@@ -1065,7 +1092,7 @@ namespace QuavaVik
             _ftpPassive[1] = _ftpPassive[1] == null ? set.ftpPassive2.ToString() : _ftpPassive[1];
             ftpPath[1] = ftpPath[1] == null ? set.ftpPath2 : ftpPath[1];
             username[1] = username[1] == null ? set.username2 : username[1];
-            password[1] = password[1] == null ? set.password2 : password[1];
+            password[1] = password[1] == null ? Unprotect(set.password2) : password[1];
 
 
             _active[2] = _active[2] == null ? set.active3.ToString() : _active[2];
@@ -1075,7 +1102,7 @@ namespace QuavaVik
             _ftpPassive[2] = _ftpPassive[2] == null ? set.ftpPassive3.ToString() : _ftpPassive[2];
             ftpPath[2] = ftpPath[2] == null ? set.ftpPath3 : ftpPath[2];
             username[2] = username[2] == null ? set.username3 : username[2];
-            password[2] = password[2] == null ? set.password3 : password[2];
+            password[2] = password[2] == null ? Unprotect(set.password3) : password[2];
 
             _active[3] = _active[3] == null ? set.active4.ToString() : _active[3];
             ftpTitle[3] = ftpTitle[3] == null ? set.ftpTitle4 : ftpTitle[3];
@@ -1084,7 +1111,7 @@ namespace QuavaVik
             _ftpPassive[3] = _ftpPassive[3] == null ? set.ftpPassive4.ToString() : _ftpPassive[3];
             ftpPath[3] = ftpPath[3] == null ? set.ftpPath4 : ftpPath[3];
             username[3] = username[3] == null ? set.username4 : username[3];
-            password[3] = password[3] == null ? set.password4 : password[3];
+            password[3] = password[3] == null ? Unprotect(set.password4) : password[3];
 
             _active[4] = _active[4] == null ? set.active5.ToString() : _active[4];
             ftpTitle[4] = ftpTitle[4] == null ? set.ftpTitle5 : ftpTitle[4];
@@ -1093,7 +1120,7 @@ namespace QuavaVik
             _ftpPassive[4] = _ftpPassive[4] == null ? set.ftpPassive5.ToString() : _ftpPassive[4];
             ftpPath[4] = ftpPath[4] == null ? set.ftpPath5 : ftpPath[4];
             username[4] = username[4] == null ? set.username5 : username[4];
-            password[4] = password[4] == null ? set.password5 : password[4];
+            password[4] = password[4] == null ? Unprotect(set.password5) : password[4];
 
 
             _active[5] = _active[5] == null ? set.active6.ToString() : _active[5];
@@ -1103,7 +1130,7 @@ namespace QuavaVik
             _ftpPassive[5] = _ftpPassive[5] == null ? set.ftpPassive6.ToString() : _ftpPassive[5];
             ftpPath[5] = ftpPath[5] == null ? set.ftpPath6 : ftpPath[5];
             username[5] = username[5] == null ? set.username6 : username[5];
-            password[5] = password[5] == null ? set.password6 : password[5];
+            password[5] = password[5] == null ? Unprotect(set.password6) : password[5];
 
 
             _active[6] = _active[6] == null ? set.active7.ToString() : _active[6];
@@ -1113,7 +1140,7 @@ namespace QuavaVik
             _ftpPassive[6] = _ftpPassive[6] == null ? set.ftpPassive7.ToString() : _ftpPassive[6];
             ftpPath[6] = ftpPath[6] == null ? set.ftpPath7 : ftpPath[6];
             username[6] = username[6] == null ? set.username7 : username[6];
-            password[6] = password[6] == null ? set.password7 : password[6];
+            password[6] = password[6] == null ? Unprotect(set.password7) : password[6];
 
 
             listeningPort = listeningPort == 0 ? set.listeningPort : listeningPort;

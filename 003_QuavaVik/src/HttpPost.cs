@@ -70,21 +70,24 @@ namespace QuavaVik
 
         public void Post()
         {
+            // Each Post reports only its own result and reply, whatever an earlier one left.
+            PostSuccessful = SuccessfulPost.NotAttempted;
+            PostResponse = null;
             //Create a web request to the given address.
             WebRequest objRequest = System.Net.HttpWebRequest.Create(Uri);
 
             //Set some properties of the Post method.
-            objRequest.ContentType = "text/xml";
+            objRequest.ContentType = "text/xml; charset=utf-8";
             // Timeout is in milliseconds and applies both to GetRequestStream and to GetResponse
             // below.
             objRequest.Timeout = 8000;  // transmitt waits up to 8 seconds for a response
             objRequest.Method = "POST";
             // Create POST data and convert it to a byte array.
-            byte[] byteArray = Encoding.ASCII.GetBytes(PostParam);
+            byte[] byteArray = Encoding.UTF8.GetBytes(PostParam);
 
             Stream writeStream = null;
-            // ContentLength must be set before GetRequestStream, and it counts bytes of the ASCII
-            // encoding, so characters outside ASCII are sent as '?' and the length still matches.
+            // ContentLength must be set before GetRequestStream, and it counts bytes of the UTF-8
+            // encoding, not characters.
             try
             {
                 // Set the ContentLength property of the WebRequest.
@@ -113,10 +116,11 @@ namespace QuavaVik
             // thrown while writing leaves this method without a result being recorded.
             if( PostSuccessful != SuccessfulPost.Failed )
             { // The Post succeeded, let's see what stuff our Post generated.
+                WebResponse objResponse = null;
                 try
                 {
                     // Get the response.
-                    WebResponse objResponse = objRequest.GetResponse();
+                    objResponse = objRequest.GetResponse();
                     // If the response is empty clear the stored response.
                     if( objResponse == null )
                         PostResponse = null;
@@ -124,9 +128,7 @@ namespace QuavaVik
                     StreamReader objStreamReader = new StreamReader( objResponse.GetResponseStream( ) );
                     // Store the response text.
                     PostResponse = objStreamReader.ReadToEnd( );
-                    // Closing the response hands its connection back; an open one holds one of the
-                    // two connections allowed per host, and the third post would time out.
-                    objResponse.Close( );
+                    objStreamReader.Close( );
                     // Success is set only after the whole reply has been read, so a read that
                     // throws part way ends as Failed.
                     PostSuccessful = SuccessfulPost.Success;
@@ -145,6 +147,14 @@ namespace QuavaVik
                 {
                     PostError = "HttpPost: Request error: " + e.Message;
                     PostSuccessful = SuccessfulPost.Failed;
+                }
+                finally
+                {
+                    // Closing the response hands its connection back, read or not; an open one
+                    // holds one of the two connections allowed per host, and the third post would
+                    // time out.
+                    if( objResponse != null )
+                        objResponse.Close( );
                 }
                 // On failure the stored reply is cleared so a caller never reads text left over
                 // from an earlier Post as if it were this one's reply.

@@ -189,6 +189,16 @@ namespace StatDisplay.Tests
             Call(main, "linkFtp_LinkClicked", null, null);
             Assert.Contains("#1  - Scoreboard", Ui.DialogText());
             Assert.Contains("(radio@ftp.radio.test/live/fb.xml)", Ui.DialogText());
+
+            // A caller's button closes the dialog, shown modeless too.
+            Ui.Run(() =>
+            {
+                Button close = new Button { Text = "Close" };
+                QuavaVik.DialogForm dialog = new QuavaVik.DialogForm("text", "caption", new[] { close });
+                dialog.Show();
+                close.PerformClick();
+                Assert.True(dialog.IsDisposed);
+            });
         }
     }
 }

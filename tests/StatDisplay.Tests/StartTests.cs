@@ -24,10 +24,14 @@ namespace StatDisplay.Tests
                     Assert.Equal(beside, ((string)AppSettings["settingsPath"]).Replace('\\', '/'));
                     set.listeningPort = 4321;
                     set.saveLocation = "a.xml;b.xml";
+                    set.bcspass = "whistle";
                     set.Save();
+                    // The login's password is not kept in clear.
+                    Assert.DoesNotContain("whistle", File.ReadAllText(beside));
                     DrariNexSettings again = new DrariNexSettings();
                     Assert.Equal(4321, again.listeningPort);
                     Assert.Equal("a.xml;b.xml", again.saveLocation);
+                    Assert.Equal("whistle", again.bcspass);
                 });
             }
             finally
@@ -49,11 +53,18 @@ namespace StatDisplay.Tests
             set.Load();
             Assert.True(set.autoRefresh);
 
-            // Without a listening port the file is rebuilt from the defaults.
-            File.WriteAllText(path, "<Settings><webServiceAddress>http://127.0.0.1:9/</webServiceAddress></Settings>");
+            // A file of an older layout, without a listening port and with a password in clear,
+            // keeps what it holds and takes the default port.
+            File.WriteAllText(path, "<Settings><webServiceAddress>http://127.0.0.1:9/</webServiceAddress><bcspass>whistle</bcspass></Settings>");
+            set.Load();
+            Assert.Equal("http://127.0.0.1:9/", set.webServiceAddress);
+            Assert.Equal("whistle", set.bcspass);
+            Assert.Equal(7677, set.listeningPort);
+
+            // A file that is not settings is rebuilt from the defaults.
+            File.WriteAllText(path, "<Other/>");
             set.Load();
             Assert.Equal("https://www.sportsfeed.example/service/", set.webServiceAddress);
-            Assert.Equal(7677, set.listeningPort);
         }
 
         [Fact]
@@ -92,6 +103,14 @@ namespace StatDisplay.Tests
             Assert.Contains("Welcome to the DrariNex Cloud stand-in", Ui.DialogText());
             Assert.DoesNotContain("new version", Ui.DialogText());
             Assert.Contains("<autoRefresh>True</autoRefresh>", File.ReadAllText(path));
+
+            // A post that failed on the unreachable address goes through when tried again.
+            HttpPost post = new HttpPost(main.helper.set.webserverPrimaryAddress, "<BCSResponse><Method>getAnnouncement</Method><App>listener</App></BCSResponse>");
+            post.Post();
+            Assert.Equal(HttpPost.SuccessfulPost.Failed, post.PostSuccessful);
+            post.Uri = CloudUrl;
+            post.Post();
+            Assert.Contains("Welcome", post.PostResponse);
         }
 
         [Fact]
