@@ -314,7 +314,8 @@ namespace StatDisplay
             if (!_closed)
             {
                 OnListenerMessage(new TransmitterEventArgs("Connection to Scoring App already open. Waiting for connection to close..."));
-                while (!_closed) { };
+                // Awaiting frees the calling (UI) thread, which runs the close that sets _closed.
+                while (!_closed) { await System.Threading.Tasks.Task.Delay(100); };
             }
             client = new TcpClient();
             try
@@ -366,12 +367,12 @@ namespace StatDisplay
                         _dataFails = 0;
                     } else {
                         // An empty read counts as a failure; five in a row (about 4 s of 1 s
-                        // sleeps) end the session. Any good line resets the count.
+                        // waits) end the session. Any good line resets the count.
                         _dataFails++;
                         if (_dataFails < _failThreshhold)
                         {
                             OnListenerLightEvent(new TransmitterEventArgs(0, TransmitterEventArgs.Light.yellow)); OnListenerMessage(new TransmitterEventArgs("No response received from NCAA LiveStats. Attemping try #" + _dataFails + " in a few seconds..."));
-                            System.Threading.Thread.Sleep(1000);
+                            await System.Threading.Tasks.Task.Delay(1000);
                         }
                         else
                         {
@@ -395,6 +396,7 @@ namespace StatDisplay
                 } else {
                     OnListenerError(new TransmitterEventArgs("Error encountered: " + e.Message, true));
                     OnListenerLightEvent(new TransmitterEventArgs(0, TransmitterEventArgs.Light.yellow));
+                    CloseClient();
                 }
             } catch (System.ObjectDisposedException)
             {
@@ -428,10 +430,8 @@ namespace StatDisplay
                 {
                     writer.Close();
                 }
-                if (client.Connected)
-                {
-                    client.Close();
-                }
+                // Closed whether or not it connected, so a failed attempt's socket is released too.
+                client.Close();
                 client = null;
             }
             _closed = true;

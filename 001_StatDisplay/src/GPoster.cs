@@ -191,11 +191,12 @@ namespace StatDisplay
             {
                 BuildPost();
                 OnTransmitterLight(new TransmitterEventArgs(1, TransmitterEventArgs.Light.send, "Posting to DrariNex Cloud..."));
-                    // A new HttpClient per post; the content is sent with the default text/plain
-                    // type.
-                    var client = new HttpClient();
-                    var d = new StringContent(this.PostContent.OuterXml);
-                    HttpResponseMessage response = await client.PostAsync(this.PostAddress, d);
+                // A new HttpClient per post, disposed with its reply; the content is sent with the
+                // default text/plain type.
+                using (var client = new HttpClient())
+                using (var d = new StringContent(this.PostContent.OuterXml))
+                using (HttpResponseMessage response = await client.PostAsync(this.PostAddress, d))
+                {
                     if (response.IsSuccessStatusCode)
                     {
                         string responseString = await response.Content.ReadAsStringAsync();
@@ -215,6 +216,7 @@ namespace StatDisplay
                         // real code was.
                         throw new Exception("500 -- Server Error");
                     }
+                }
             }
             catch (Exception e)
             {
@@ -246,9 +248,13 @@ namespace StatDisplay
                     File.WriteAllText(this.TempFile, result.Trim());
                     FileCopy();
                 }
-                catch (Exception)
+                catch (XmlException)
                 {
                     OnTransmitterMessage(new TransmitterEventArgs("Could not write XML to save destination. XML received was not complete."));
+                }
+                catch (Exception e)
+                {
+                    OnTransmitterMessage(new TransmitterEventArgs("Could not write XML to save destination. Err Msg: " + e.Message));
                 }
             }
         }
@@ -267,13 +273,11 @@ namespace StatDisplay
                     FileInfo fileInfo1 = new FileInfo(TempFile);
                     File.Copy(TempFile, file, true);
                     FileInfo fileInfo2 = new FileInfo(file);
-                    // A length match is taken as a successful copy; a mismatch reports nothing and
-                    // i still advances.
+                    // A length match is taken as a successful copy; a mismatch reports nothing.
                     if (fileInfo1.Length == fileInfo2.Length)
                     {
-                        OnTransmitterMessage(new TransmitterEventArgs("Local File Copy " + (i != 0 ? "#" + i : "")  + "successful."));
+                        OnTransmitterMessage(new TransmitterEventArgs("Local File Copy " + (i != 0 ? "#" + i + " " : "")  + "successful."));
                     }
-                    ++i;
                 }
                 catch (IOException)
                 {
@@ -283,6 +287,8 @@ namespace StatDisplay
                 {
                     OnTransmitterMessage(new TransmitterEventArgs("File Copy to " + file + " - Error copying file. Err Msg: " + e.Message));
                 }
+                // Each target keeps its own number, copied or not.
+                ++i;
             }
         }
 

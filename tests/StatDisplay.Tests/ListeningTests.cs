@@ -1,6 +1,9 @@
+using System;
+using System.Collections.Concurrent;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using StatDisplayServer;
 using Xunit;
@@ -72,6 +75,45 @@ namespace StatDisplay.Tests
             Assert.True(Ui.WaitFor(() => !Get<bool>(main, "isTransmitting"), 20000));
             Assert.Contains("Connection to Scoring app closed.", Log(main));
             Assert.Matches("ERROR: .*(Connection was not received|Disconnected)", Log(main));
+        }
+
+        /// <summary>One thread that runs what is posted to it in turn, as a window's thread does.</summary>
+        private class OneThreadContext : SynchronizationContext
+        {
+            private readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
+
+            public OneThreadContext()
+            {
+                Thread thread = new Thread(() =>
+                {
+                    SetSynchronizationContext(this);
+                    foreach (Action a in work.GetConsumingEnumerable()) { a(); }
+                });
+                thread.IsBackground = true;
+                thread.Start();
+            }
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                work.Add(() => d(state));
+            }
+        }
+
+        [Fact]
+        public void StartingAgainBeforeTheStoppedConnectionClosedWaitsForItWithoutBlockingItsThread()
+        {
+            // A thread of its own, so that a hang there stops no other test.
+            OneThreadContext window = new OneThreadContext();
+            GListener listener = new GListener("127.0.0.1", FeedPort);
+            listener.SetSport("bbgame");
+            int connected = 0;
+            listener.ListenerMessageEvent += e => { if (e.message.StartsWith("Successfully connected")) { Interlocked.Increment(ref connected); } };
+            window.Post(_ => listener.StartListening(), null);
+            Assert.True(SpinWait.SpinUntil(() => connected == 1, 10000));
+            // The stopped connection's read ends on the same thread, after this call returns.
+            window.Post(_ => { listener.StopListening(); listener.StartListening(); }, null);
+            Assert.True(SpinWait.SpinUntil(() => connected == 2, 10000));
+            window.Post(_ => listener.StopListening(), null);
         }
 
         [Fact]
