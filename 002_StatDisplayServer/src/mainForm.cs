@@ -227,6 +227,8 @@ namespace StatDisplayServer
                 MessageBox.Show("The configuration file for the application is corrupted or missing. Please try downloading the setup file again and reinstalling the application.");
                 this.Close();
                 Application.Exit();
+                // This runs in the constructor, before there is a message loop for Exit to end.
+                Environment.Exit(1);
             }
         }
 
@@ -1190,8 +1192,8 @@ namespace StatDisplayServer
 
             startTransmitToolStripMenuItem.Enabled = true;
             menuitemStart.Enabled = true;
-            menuitemStop.Enabled = true;
-            stopTransmitToolStripMenuItem.Enabled = true;
+            menuitemStop.Enabled = false;
+            stopTransmitToolStripMenuItem.Enabled = false;
 
             advancedBtn.Enabled = true;
             btnWeb.Enabled = true;
@@ -1214,8 +1216,8 @@ namespace StatDisplayServer
 
             startTransmitToolStripMenuItem.Enabled = false;
             menuitemStart.Enabled = false;
-            menuitemStop.Enabled = false;
-            stopTransmitToolStripMenuItem.Enabled = false;
+            menuitemStop.Enabled = true;
+            stopTransmitToolStripMenuItem.Enabled = true;
 
             advancedBtn.Enabled = false;
             btnWeb.Enabled = false;
@@ -1754,7 +1756,9 @@ namespace StatDisplayServer
 
         private void downloadUpdateToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            if (!helper.CheckUpdates("checkMyAppVersion", windowSettings.appVersion, "GCasterUpdate.exe", "gcaster"))
+            // The same package and app id as the check at start, for this mode.
+            bool limited = windowSettings.limited != 0;
+            if (!helper.CheckUpdates("checkMyAppVersion", windowSettings.appVersion, limited ? "ALTAVANListenerUpdate.exe" : "ListenerUpdate.exe", limited ? appId : "listener"))
             {
                 MessageBox.Show("You are currently running the most current version.", "No update to download");
             }

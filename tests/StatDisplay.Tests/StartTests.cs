@@ -117,16 +117,15 @@ namespace StatDisplay.Tests
         public void UpdateCheckSaysCurrentOrOffersAndDownloadsTheNewerVersion()
         {
             mainForm main = NewMain();
-            Assert.False(Ui.Run(() => main.helper.CheckUpdates("checkMyAppVersion", "2.0.0", "ListenerUpdate.exe", "listener")));
-
             Click(main, "downloadUpdateToolStripMenuItem_Click");
-            Assert.Contains("A new version", Ui.DialogText());
-            Assert.DoesNotContain("most current version", Ui.DialogText());
-            Assert.False(File.Exists(Path.Combine(Dir, "GCasterUpdate.exe")));
+            Assert.Contains("most current version", Ui.DialogText());
+            Assert.DoesNotContain("A new version", Ui.DialogText());
 
+            // An older listener is offered the listener's update.
+            Get<System.Configuration.SettingsBase>(main, "windowSettings")["appVersion"] = "1.9.0";
             Ui.Answer = "Yes";
             Click(main, "downloadUpdateToolStripMenuItem_Click");
-            string update = Path.Combine(Dir, "GCasterUpdate.exe");
+            string update = Path.Combine(Dir, "ListenerUpdate.exe");
             Assert.Equal(File.ReadAllText(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "update-package.txt")), File.ReadAllText(update));
         }
 
